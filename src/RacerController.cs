@@ -174,6 +174,8 @@ public class RacerController : MonoBehaviour
             carBody.transform.rotation = Quaternion.Lerp(carBody.transform.rotation, myTrans.rotation,
                 Time.deltaTime * recoilSpeed);
         }
+
+        CameraFOV();
     }
 
     //FOV CAMERA Changer

@@ -1,0 +1,5 @@
+public enum ControllType
+{
+    Keyboard,
+    Mobile
+}
