@@ -7,8 +7,6 @@ public class CameraShake : MonoBehaviour
 {
     #region Variables
 
-    public float settleSpeed = 5f;
-
     private float shakeR;
     private float shakeY;
     private Vector3 restPosition;
@@ -25,8 +23,8 @@ public class CameraShake : MonoBehaviour
 
     private void Update()
     {
-        shakeR = Mathf.Lerp(shakeR, 0, Time.deltaTime * settleSpeed);
-        shakeY = Mathf.Lerp(shakeY, 0, Time.deltaTime * settleSpeed);
+        shakeR = Mathf.Lerp(shakeR, 0, Time.deltaTime * 5);
+        shakeY = Mathf.Lerp(shakeY, 0, Time.deltaTime * 5);
         transform.rotation = Quaternion.AngleAxis(shakeR, Vector3.forward);
         transform.position = restPosition + Vector3.up * shakeY;
     }

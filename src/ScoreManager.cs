@@ -11,7 +11,6 @@ public class ScoreManager : MonoBehaviour
 
     public Slider playerHealthSlider;
     public GameObject gameOverPanel;
-    public float panelDelay = 1f;
 
     #endregion
 
@@ -23,7 +22,7 @@ public class ScoreManager : MonoBehaviour
     /// </summary>
     private IEnumerator Finished()
     {
-        yield return new WaitForSeconds(panelDelay);
+        yield return new WaitForSeconds(1f);
         gameOverPanel.SetActive(true);
     }
 

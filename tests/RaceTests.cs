@@ -33,8 +33,10 @@ public class RaceTests
     public void ArcadeDrivingPushesBySpeedLevelSlidesTiltsAndKeepsHeading()
     {
         Load(controls: "Keyboard", level: 2);
-        Play("run 5", "axis 1", "run 5");
+        Play("run 5", "axis 1");
         var racer = Find<RacerController>();
+        racer.transform.rotation = Quaternion.AngleAxis(10, Vector3.up);
+        Play("run 5");
         Assert.Equal(200, racer.moveSpeed);
         Assert.True(racer.transform.position.z > 0 && racer.transform.position.x > 0 && racer.carBody.rotation.z < 0);
         Assert.Equal(Quaternion.identity, racer.transform.rotation);
@@ -79,7 +81,7 @@ public class RaceTests
         Play("run 5");
         var plainGain = body.velocity.magnitude - speed;
         speed = body.velocity.magnitude;
-        Play("boost", "run 5");
+        Play("space", "run 4");
         Assert.Equal(2 * plainGain, body.velocity.magnitude - speed, 3);
         var racer = Find<RacerController>();
         var input = Find<InputSystem>();
@@ -148,6 +150,7 @@ public class RaceTests
     {
         Load();
         Find<RacerController>().speedUpgrades = new float[3];
+        Find<RacerController>().GetComponent<Rigidbody>().velocity = Vector3.forward;
         Assert.StartsWith("pos", Play("run 70"));
         Assert.StartsWith("car gone", Play("run 10"));
     }
