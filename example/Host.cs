@@ -144,10 +144,9 @@ public class Host
     {
         if (input == null)
             return "no scene: load one";
-        var position = car ? car.transform.position : Vector3.zero;
-        var carPart = car
-            ? Invariant($"pos {position.x:0.00},{position.z:0.00} speed {car.GetComponent<Rigidbody>().velocity.magnitude:0.00} steer {racer.steerInput:0.00} angle {racer.wheel_Colliders[0].steerAngle:0.0} torque {racer.wheel_Colliders[2].motorTorque:0} boost {racer.Boost} flames {racer.boostParticle1.emission.enabled}")
-            : "car gone";
+        var carPart = "car gone";
+        if (car)
+            carPart = Invariant($"pos {car.transform.position.x:0.00},{car.transform.position.z:0.00} speed {car.GetComponent<Rigidbody>().velocity.magnitude:0.00} steer {racer.steerInput:0.00} angle {racer.wheel_Colliders[0].steerAngle:0.0} torque {racer.wheel_Colliders[2].motorTorque:0} boost {racer.Boost} flames {racer.boostParticle1.emission.enabled}");
         var roll = MathF.Asin(cam.transform.rotation.z) * 360 / MathF.PI;
         var traffic = UnityEngine.Object.FindObjectOfType<TrafficHealth>();
         var props = Scene().Where(g => g.tag != "Untagged" || g.name.EndsWith("(Clone)")).Select(g => g.name);

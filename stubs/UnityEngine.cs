@@ -103,7 +103,7 @@ public class Object
     /// <summary>The object leaves the scene at the end of the frame.</summary>
     public static void Destroy(GameObject obj) => Engine.doomed.Add(obj);
 
-    public static T FindObjectOfType<T>() => Engine.Active().SelectMany(g => g.components).OfType<T>().FirstOrDefault();
+    public static T FindObjectOfType<T>() => Engine.Components<T>().FirstOrDefault();
 
     public static GameObject Instantiate(GameObject original, Vector3 position, Quaternion rotation)
     {
@@ -271,8 +271,8 @@ public static class Engine
 
     internal static List<GameObject> Active() => SceneManager.objects.Where(g => g.activeSelf).ToList();
 
-    private static List<MonoBehaviour> Behaviours() =>
-        Active().SelectMany(g => g.components).OfType<MonoBehaviour>().ToList();
+    /// <summary>The components of type T on active scene objects, as they stand now.</summary>
+    internal static List<T> Components<T>() => Active().SelectMany(g => g.components).OfType<T>().ToList();
 
     /// <summary>One frame of the given real seconds, in Unity's order.</summary>
     public static void Frame(float seconds)
@@ -280,23 +280,23 @@ public static class Engine
         frame++;
         Time.deltaTime = seconds * Time.timeScale;
         Time.time += Time.deltaTime;
-        foreach (var b in Behaviours().Where(b => !b.awoken))
+        foreach (var b in Components<MonoBehaviour>().Where(b => !b.awoken))
         {
             b.awoken = true;
             Send(b, "Awake");
         }
 
-        foreach (var b in Behaviours().Where(b => b.enabled && !b.started))
+        foreach (var b in Components<MonoBehaviour>().Where(b => b.enabled && !b.started))
         {
             b.started = true;
             if (Send(b, "Start") is IEnumerator steps)
                 Run(b, steps);
         }
 
-        foreach (var b in Behaviours().Where(b => b.enabled))
+        foreach (var b in Components<MonoBehaviour>().Where(b => b.enabled))
             Send(b, "Update");
         Resume(r => r.wait == null ? r.frame < frame : r.wait is WaitForSeconds && Time.time >= r.until);
-        foreach (var body in Active().SelectMany(g => g.components).OfType<Rigidbody>())
+        foreach (var body in Components<Rigidbody>())
             body.Move();
         Resume(r => r.wait is WaitForEndOfFrame);
         foreach (var g in doomed)
