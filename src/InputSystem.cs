@@ -94,8 +94,9 @@ public class InputSystem : MonoBehaviour
 
     public void Boost()
     {
-        // Each call starts its own drain coroutine.
-        StartCoroutine("BoostBar");
+        // One drain at a time, and none from an empty bar.
+        if (!carController.Boost && boostBar.value > 0)
+            StartCoroutine("BoostBar");
     }
 
     private IEnumerator BoostBar()

@@ -112,16 +112,15 @@ public class RacerController : MonoBehaviour
             {
                 bp1.enabled = true;
                 bp2.enabled = true;
-                // Uses last frame's maxPower. From the second boosted frame the push is 10 × 10 =
-                // 100 times base.
-                rigid.AddForce(myTrans.forward * maxPower * 10 * Time.deltaTime);
+                // Ten times the base push on every boosted frame.
+                rigid.AddForce(myTrans.forward * maxPowerTemp * 10 * Time.deltaTime);
                 maxPower = maxPowerTemp * 10;
             }
             else
             {
                 bp1.enabled = false;
                 bp2.enabled = false;
-                rigid.AddForce(myTrans.forward * maxPower * Time.deltaTime);
+                rigid.AddForce(myTrans.forward * maxPowerTemp * Time.deltaTime);
                 maxPower = maxPowerTemp;
             }
 

@@ -54,6 +54,19 @@ public class RaceTests
         Assert.Equal(MathF.Sin(MathF.PI / 12), racer.wheel_Transforms[0].rotation.y, 4);
         Play("axis -0.2", "run 1");
         Assert.Equal(racer.steerInput * 30, racer.wheel_Colliders[0].steerAngle, 3);
+        var body = racer.GetComponent<Rigidbody>();
+        var speed = body.velocity.magnitude;
+        Play("run 1");
+        var plainGain = body.velocity.magnitude - speed;
+        Play("space");
+        speed = body.velocity.magnitude;
+        Play("run 1");
+        Assert.Equal(10 * plainGain, body.velocity.magnitude - speed, 3);
+        while (racer.Boost)
+            Play("run 1");
+        speed = body.velocity.magnitude;
+        Play("run 1");
+        Assert.Equal(plainGain, body.velocity.magnitude - speed, 3);
     }
 
     [Fact]
@@ -81,7 +94,7 @@ public class RaceTests
         Play("run 5");
         var plainGain = body.velocity.magnitude - speed;
         speed = body.velocity.magnitude;
-        Play("space", "run 4");
+        Play("space", "space", "run 3");
         Assert.Equal(2 * plainGain, body.velocity.magnitude - speed, 3);
         var racer = Find<RacerController>();
         var input = Find<InputSystem>();
@@ -91,6 +104,7 @@ public class RaceTests
         Play("run 100");
         Assert.False(racer.Boost || racer.boostParticle2.emission.enabled || input.nitroBurst.isPlaying);
         Assert.Equal(0, input.boostBar.value);
+        Assert.Contains("boost False", Play("boost"));
         var fieldOfView = Camera.main.fieldOfView;
         Play("run 5");
         Assert.True(Camera.main.fieldOfView < fieldOfView);
