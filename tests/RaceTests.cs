@@ -27,6 +27,14 @@ public class RaceTests
             $"pref RealisticControl {realistic}", $"pref Difficulty {difficulty}", "pref Controls 0", $"load {scene} {controls}");
     }
 
+    /// <summary>How much faster the body goes over the given lines.</summary>
+    private float Gain(Rigidbody body, params string[] lines)
+    {
+        var speed = body.velocity.magnitude;
+        Play(lines);
+        return body.velocity.magnitude - speed;
+    }
+
     private static T Find<T>() => UnityEngine.Object.FindObjectOfType<T>();
 
     [Fact]
@@ -55,18 +63,12 @@ public class RaceTests
         Play("axis -0.2", "run 1");
         Assert.Equal(racer.steerInput * 30, racer.wheel_Colliders[0].steerAngle, 3);
         var body = racer.GetComponent<Rigidbody>();
-        var speed = body.velocity.magnitude;
-        Play("run 1");
-        var plainGain = body.velocity.magnitude - speed;
+        var plainGain = Gain(body, "run 1");
         Play("space");
-        speed = body.velocity.magnitude;
-        Play("run 1");
-        Assert.Equal(10 * plainGain, body.velocity.magnitude - speed, 3);
+        Assert.Equal(10 * plainGain, Gain(body, "run 1"), 3);
         while (racer.Boost)
             Play("run 1");
-        speed = body.velocity.magnitude;
-        Play("run 1");
-        Assert.Equal(plainGain, body.velocity.magnitude - speed, 3);
+        Assert.Equal(plainGain, Gain(body, "run 1"), 3);
     }
 
     [Fact]
@@ -90,12 +92,8 @@ public class RaceTests
         Load(level: 1);
         var body = Find<Rigidbody>();
         Play("run 5");
-        var speed = body.velocity.magnitude;
-        Play("run 5");
-        var plainGain = body.velocity.magnitude - speed;
-        speed = body.velocity.magnitude;
-        Play("space", "space", "run 3");
-        Assert.Equal(2 * plainGain, body.velocity.magnitude - speed, 3);
+        var plainGain = Gain(body, "run 5");
+        Assert.Equal(2 * plainGain, Gain(body, "space", "space", "run 3"), 3);
         var racer = Find<RacerController>();
         var input = Find<InputSystem>();
         Assert.True(racer.Boost && racer.boostParticle1.emission.enabled && input.nitroBurst.isPlaying);
