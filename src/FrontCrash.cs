@@ -27,7 +27,7 @@ public class FrontCrash : MonoBehaviour
     [HideInInspector] public CameraShake shake;
 
     private ScoreManager manager;
-    private int totalHealthTemp;
+    private int fullHealth;
     private Rigidbody rigid;
     private bool gameStarted;
     private int difficulty;
@@ -57,7 +57,7 @@ public class FrontCrash : MonoBehaviour
             manager.playerHealthSlider.value = totalHealth;
         }
 
-        totalHealthTemp = totalHealth;
+        fullHealth = totalHealth;
         // This is a grace period before the stall check in Update. It is scaled time, so with
         // timeScale 2 it lasts 1.5 real seconds.
         yield return new WaitForSeconds(3f);
@@ -197,7 +197,7 @@ public class FrontCrash : MonoBehaviour
     /// </summary>
     public void ChargeHealth()
     {
-        totalHealth = totalHealthTemp;
+        totalHealth = fullHealth;
         manager.playerHealthSlider.value = totalHealth;
     }
 

@@ -27,7 +27,7 @@ public class RacerController : MonoBehaviour
     public ParticleSystem boostParticle2;
     private ParticleSystem.EmissionModule bp1;
     private ParticleSystem.EmissionModule bp2;
-    private float maxPowerTemp;
+    private float baseMaxPower;
 
     public float steerSpeed = 30;
 
@@ -40,8 +40,8 @@ public class RacerController : MonoBehaviour
     public float recoilValue = 1f;
     public float recoilSpeed = 3;
 
-    private float moveSpeedTemp;
-    private Quaternion rotationTemp;
+    private float baseMoveSpeed;
+    private Quaternion startRotation;
 
     //Camera
     private Camera mainCamera;
@@ -95,12 +95,12 @@ public class RacerController : MonoBehaviour
         if (racerMode == RacerMode.Realistic)
         {
             // Boost is computed from this base value, so the multiplier never compounds.
-            maxPowerTemp = maxPower;
+            baseMaxPower = maxPower;
         }
         else
         {
-            moveSpeedTemp = moveSpeed;
-            rotationTemp = rigidTransform.rotation;
+            baseMoveSpeed = moveSpeed;
+            startRotation = rigidTransform.rotation;
         }
     }
 
@@ -113,15 +113,15 @@ public class RacerController : MonoBehaviour
                 bp1.enabled = true;
                 bp2.enabled = true;
                 // Ten times the base push on every boosted frame.
-                rigid.AddForce(myTrans.forward * maxPowerTemp * 10 * Time.deltaTime);
-                maxPower = maxPowerTemp * 10;
+                rigid.AddForce(myTrans.forward * baseMaxPower * 10 * Time.deltaTime);
+                maxPower = baseMaxPower * 10;
             }
             else
             {
                 bp1.enabled = false;
                 bp2.enabled = false;
-                rigid.AddForce(myTrans.forward * maxPowerTemp * Time.deltaTime);
-                maxPower = maxPowerTemp;
+                rigid.AddForce(myTrans.forward * baseMaxPower * Time.deltaTime);
+                maxPower = baseMaxPower;
             }
 
             // Indices 0 and 1 must be the steering wheels, and 2 and 3 the driven wheels. The
@@ -141,7 +141,7 @@ public class RacerController : MonoBehaviour
             if (Boost)
             {
                 // Boost doubles the upgraded speed captured at Start.
-                rigid.AddForce(rigidTransform.forward * moveSpeedTemp * 2 * Time.deltaTime);
+                rigid.AddForce(rigidTransform.forward * baseMoveSpeed * 2 * Time.deltaTime);
                 bp1.enabled = true;
                 bp2.enabled = true;
             }
@@ -169,7 +169,7 @@ public class RacerController : MonoBehaviour
             }
 
             // Locks the car to its starting heading every frame, so it never yaws.
-            rigidTransform.rotation = rotationTemp;
+            rigidTransform.rotation = startRotation;
             carBody.transform.rotation = Quaternion.Lerp(carBody.transform.rotation, myTrans.rotation,
                 Time.deltaTime * recoilSpeed);
         }
