@@ -95,7 +95,6 @@ public class Host
         input.boostUpgrade = new[] { 5f, 4f, 3f };
         new GameObject("Ads").AddComponent<AdsManager>();
 
-
         car = new GameObject("Player");
         car.AddComponent<Rigidbody>();
         car.AddComponent<AudioSource>().Play();
